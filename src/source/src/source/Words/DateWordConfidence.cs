@@ -1,0 +1,9 @@
+namespace DateExtractor.Processing.Words
+{
+	public enum DateWordConfidence
+	{
+		None,
+		Maybe,
+		Definite
+	}
+}
