@@ -45,6 +45,7 @@ namespace DateExtractor
         public void LoadText(string text)
         {
             originalText = text;
+            Reset();
         }
 
         internal void Reset()
