@@ -198,6 +198,7 @@ namespace DateExtractor
             };
 
             List<SearchResult> allResults = new List<SearchResult>();
+            topHits.Clear();
 
             foreach (var config in searchConfigurations)
             {

@@ -39,6 +39,11 @@ namespace DateExtractor.Tests
             Assert.Contains(found, new[] { first, second });
             Assert.Contains(first, finder.TopHits);
             Assert.Contains(second, finder.TopHits);
+
+            var third = new DateTime(year, 4, 9, 12, 30, 0);
+            finder.LoadText("Lunch is on " + Phrase(third) + " at 12:30 pm.");
+            Assert.Equal(third, finder.Execute());
+            Assert.Equal(new[] { third }, finder.TopHits);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using DateExtractor.Clustering;
 using DateExtractor.Processing.Words;
 using System;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -44,6 +45,8 @@ namespace DateExtractor.Tests
             var slashDate = Word.Parse(null, "4/9/" + DateTime.Today.Year, 3);
             Assert.Equal(new[] { (DateWordType.Month, 4, 3), (DateWordType.Day, 9, 3), (DateWordType.Year, DateTime.Today.Year, 3) },
                 slashDate.Select(w => (w.DateWordType, w.NumericValue.Value, w.Position)));
+            int twoDigitYear = DateTime.Today.Year % 100;
+            Assert.Equal(CultureInfo.InvariantCulture.Calendar.ToFourDigitYear(twoDigitYear), Word.Parse(null, "4/9/" + twoDigitYear.ToString("00"), 3)[2].NumericValue);
 
             var morrow = DateTime.Today.AddDays(1);
             var tomorrow = Word.Parse(null, "Tomorrow", 0);
@@ -85,6 +88,17 @@ namespace DateExtractor.Tests
 
             Assert.Equal(tenth, ConvertedDate(tenth.DayOfWeek + " April 9 10", year));
             Assert.Equal(tenth.AddDays(-1), ConvertedDate("April 9 10", year));
+        }
+
+        [Fact]
+        public void CandidateScoreWeighsAMaybeWordByTheMaybeWordsOfItsType()
+        {
+            var words = Word.Parse(null, "April", 0).Concat(Word.Parse(null, "9", 1)).ToList();
+            var result = new SearchResult(new SearchConfiguration(), DateTime.Today.Year);
+            result.AddCandidate(words);
+
+            // month 1 + day 1/2, and the breadth 1.5 once for each word
+            Assert.Equal(4.5, result.AllCandidates[0].Score);
         }
 
         [Fact]

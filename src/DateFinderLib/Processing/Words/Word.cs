@@ -1,6 +1,7 @@
 using DateExtractor.Clustering;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -224,7 +225,7 @@ namespace DateExtractor.Processing.Words
                             {
                                 Word year = new Word(autoMatch);
                                 year.wordType = DateWordType.Year;
-                                year.numericValue = int.Parse(simpleDateMatch.Groups["year"].Value);
+                                year.numericValue = CultureInfo.InvariantCulture.Calendar.ToFourDigitYear(int.Parse(simpleDateMatch.Groups["year"].Value));
                                 year.matchConfidence = DateWordConfidence.Definite;
                                 returnResults.Add(year);
                             }

@@ -59,16 +59,16 @@ namespace DateExtractor
 								switch (word.DateWordType)
 								{
 									case DateWordType.Day:
-										this.score += word.MatchConfidence == DateWordConfidence.Definite ? 1 : 1 / (1 + words.Count(w => w.DateWordType == word.DateWordType && w.MatchConfidence == DateWordConfidence.Maybe));
+										this.score += word.MatchConfidence == DateWordConfidence.Definite ? 1 : 1.0 / (1 + words.Count(w => w.DateWordType == word.DateWordType && w.MatchConfidence == DateWordConfidence.Maybe));
 										break;
 									case DateWordType.DayOfWeek:
-										this.score += 0.8 * (word.MatchConfidence == DateWordConfidence.Definite ? 1 : 1 / (1 + words.Count(w => w.DateWordType == word.DateWordType && w.MatchConfidence == DateWordConfidence.Maybe)));
+										this.score += 0.8 * (word.MatchConfidence == DateWordConfidence.Definite ? 1 : 1.0 / (1 + words.Count(w => w.DateWordType == word.DateWordType && w.MatchConfidence == DateWordConfidence.Maybe)));
 										break;
 									case DateWordType.Month:
-										this.score += word.MatchConfidence == DateWordConfidence.Definite ? 1 : 1 / (1 + words.Count(w => w.DateWordType == word.DateWordType && w.MatchConfidence == DateWordConfidence.Maybe));
+										this.score += word.MatchConfidence == DateWordConfidence.Definite ? 1 : 1.0 / (1 + words.Count(w => w.DateWordType == word.DateWordType && w.MatchConfidence == DateWordConfidence.Maybe));
 										break;
 									case DateWordType.Year:
-										this.score += 0.75 * (word.MatchConfidence == DateWordConfidence.Definite ? 1 : 1 / (1 + words.Count(w => w.DateWordType == word.DateWordType && w.MatchConfidence == DateWordConfidence.Maybe)));
+										this.score += 0.75 * (word.MatchConfidence == DateWordConfidence.Definite ? 1 : 1.0 / (1 + words.Count(w => w.DateWordType == word.DateWordType && w.MatchConfidence == DateWordConfidence.Maybe)));
 										break;
 									case DateWordType.Time:
 										this.score += 0.5 * (word.MatchConfidence == DateWordConfidence.Definite ? 0.5 : 0.25);
