@@ -121,8 +121,8 @@ namespace DateExtractor
 		{
 			primeCandidate = null;
 
-			var score = new Candidate() { Words = words, ConvertedDate = FindDate(words) };
-			allCandidates.Add(score);
+			var candidate = new Candidate() { Words = words, ConvertedDate = FindDate(words) };
+			allCandidates.Add(candidate);
 		}
 
 		private DateTime FindDate(List<Word> words)
