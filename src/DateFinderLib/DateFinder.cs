@@ -203,8 +203,7 @@ namespace DateExtractor
             foreach (var config in searchConfigurations)
             {
                 var r = FindDate(config);
-                var score = r.CalculateScore();
-                var best = r.PrimeCandidate;
+                r.CalculateScore();
                 allResults.Add(r);
             }
 
