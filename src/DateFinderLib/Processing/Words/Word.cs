@@ -236,8 +236,7 @@ namespace DateExtractor.Processing.Words
                     // isn't preceded by the word "from" - that's an exclusion rule)
                     if (autoMatch.wordType == DateWordType.None && string.Compare(text, "tomorrow", true) == 0)
                     {
-                        bool condition = precedingWord == null || string.Compare(precedingWord.Text, "from", StringComparison.InvariantCultureIgnoreCase) != 0;
-                        if (condition)
+                        if (precedingWord == null || string.Compare(precedingWord.Text, "from", StringComparison.InvariantCultureIgnoreCase) != 0)
                         {
                             var theMorrow = DateTime.Today.AddDays(1);
                             autoMatch.wordType = DateWordType.Day;
@@ -336,7 +335,7 @@ namespace DateExtractor.Processing.Words
 
         public ObservationCollection<Word> GetInitialClusterMembers(ObservationCollection<Word> observations, int k, int totalClusterCount)
         {
-            int numberPerCluster = (int)Math.Ceiling((double)observations.Count / (double)totalClusterCount);
+            int numberPerCluster = (int)Math.Ceiling((double)observations.Count / totalClusterCount);
             IEnumerable<Observation<Word>> set = null;
 
             if (k == totalClusterCount - 1)
